@@ -95,7 +95,7 @@ namespace NGramDocSim
         }
 
         //排名表文本读入
-        private static SortedList ReadRank(string path)
+        internal static SortedList ReadRank(string path)
         {
             SortedList sl = new SortedList();
             using (StreamReader sr = new StreamReader(path))
@@ -120,7 +120,7 @@ namespace NGramDocSim
         }
 
         //文件索引文本读入
-        private static String[] ReadIndex(string path)
+        internal static String[] ReadIndex(string path)
         {
             List<String> list = new List<String>();
             using (StreamReader sr = new StreamReader(path))
@@ -179,7 +179,7 @@ namespace NGramDocSim
                 foreach (FileInfo f in fil)
                 {    //遍历dir目录下的每一个文件
 
-                    File_Index[ii] = f.DirectoryName + "\\" + f.ToString();
+                    File_Index[ii] = f.FullName;
                     //将当前文件序列化为内存文本流
                     using (StreamReader sr = new StreamReader(File_Index[ii]))
                     {

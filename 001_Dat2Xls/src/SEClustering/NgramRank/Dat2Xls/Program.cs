@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Dat2Xls
 {
@@ -16,9 +15,7 @@ namespace Dat2Xls
             foreach (FileInfo fi in idx_fi)
             {
                 Console.Write("Generating "+fi.ToString().Substring(0, fi.ToString().Length - 4) + ".xls...");
-                FileStream fs = new FileStream(fi.ToString(), FileMode.Open); 
-                BinaryFormatter bf = new BinaryFormatter(); 
-                string[] MyObj = bf.Deserialize(fs) as string[]; 
+                string[] MyObj = NGramDocSim.NGramDocSim.ReadIndex(fi.ToString());
                 string output = null; 
                 using (System.IO.StreamWriter file = new System.IO.StreamWriter(fi.ToString().Substring(0,fi.ToString().Length-4)+".xls"))
                 {
@@ -32,9 +29,7 @@ namespace Dat2Xls
             }
             foreach (FileInfo fi in srt_fi)
             {
-                FileStream fs = new FileStream(fi.ToString(), FileMode.Open); 
-                BinaryFormatter bf = new BinaryFormatter(); 
-                System.Collections.SortedList MyObj = bf.Deserialize(fs) as System.Collections.SortedList; 
+                System.Collections.SortedList MyObj = NGramDocSim.NGramDocSim.ReadRank(fi.ToString());
                 string output = null; 
                 using (System.IO.StreamWriter file = new System.IO.StreamWriter(fi.ToString().Substring(0, fi.ToString().Length - 4) + ".xls"))
                 {
