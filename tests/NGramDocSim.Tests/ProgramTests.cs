@@ -109,6 +109,17 @@ namespace NGramDocSim.Tests
         }
 
         [Fact]
+        public void NGramDocSimGivesZeroToDocumentsWithoutGrams()
+        {
+            // Neither an empty document nor one shorter than N has a 2-gram
+            Documents("", "a");
+            Run(DocSim, "2\n\n");
+
+            Assert.Equal(0.0, Value(Lines("2-GramRank1.srt")[0], CultureInfo.InvariantCulture));
+            Assert.Equal(0.0, Value(Lines("2-GramRank2.srt")[0], CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
         public void NGramDocSimOverHundredFilesCutsRankListsAndSkipsMatrix()
         {
             // 5050 pairs, of which only d0 and d100 are the same text

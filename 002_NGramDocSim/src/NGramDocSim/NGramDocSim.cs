@@ -80,8 +80,10 @@ namespace NGramDocSim
                     equals++;
             }
 
-            Coef = 2.0 * equals / (nGrami.Count + nGramj.Count);
-            Coef2 = (equals * 1.0) / Math.Min(nGrami.Count, nGramj.Count);
+            if (nGrami.Count + nGramj.Count > 0)
+                Coef = 2.0 * equals / (nGrami.Count + nGramj.Count);
+            if (Math.Min(nGrami.Count, nGramj.Count) > 0)
+                Coef2 = (equals * 1.0) / Math.Min(nGrami.Count, nGramj.Count);
             result[0] = Coef;
             result[1] = Coef2;
             return result;
