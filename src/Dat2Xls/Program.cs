@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections;
 using System.IO;
 
 namespace Dat2Xls
@@ -9,19 +9,19 @@ namespace Dat2Xls
         [STAThread]
         static void Main(string[] args)
         {
-            DirectoryInfo re = new DirectoryInfo("./");
-            FileInfo[] idx_fi = re.GetFiles("*.idx");
-            FileInfo[] srt_fi = re.GetFiles("*.srt");
+            DirectoryInfo di = new DirectoryInfo("./");
+            FileInfo[] idx_fi = di.GetFiles("*.idx");
+            FileInfo[] srt_fi = di.GetFiles("*.srt");
             foreach (FileInfo fi in idx_fi)
             {
                 Console.Write("Generating "+fi.ToString().Substring(0, fi.ToString().Length - 4) + ".xls...");
-                string[] MyObj = NGramDocSim.NGramDocSim.ReadIndex(fi.ToString());
+                string[] Index = NGramDocSim.NGramDocSim.ReadIndex(fi.ToString());
                 string output = null; 
-                using (System.IO.StreamWriter file = new System.IO.StreamWriter(fi.ToString().Substring(0,fi.ToString().Length-4)+".xls"))
+                using (StreamWriter file = new StreamWriter(fi.ToString().Substring(0,fi.ToString().Length-4)+".xls"))
                 {
-                    for (int i = 0; i < MyObj.Length; i++)
+                    for (int i = 0; i < Index.Length; i++)
                     {
-                        output = i + "\t" + MyObj[i];
+                        output = i + "\t" + Index[i];
                         file.WriteLine(output);
                     }
                 }
@@ -29,17 +29,17 @@ namespace Dat2Xls
             }
             foreach (FileInfo fi in srt_fi)
             {
-                System.Collections.SortedList MyObj = NGramDocSim.NGramDocSim.ReadRank(fi.ToString());
+                SortedList data = NGramDocSim.NGramDocSim.ReadRank(fi.ToString());
                 string output = null; 
-                using (System.IO.StreamWriter file = new System.IO.StreamWriter(fi.ToString().Substring(0, fi.ToString().Length - 4) + ".xls"))
+                using (StreamWriter file = new StreamWriter(fi.ToString().Substring(0, fi.ToString().Length - 4) + ".xls"))
                 {
                     Console.Write("Generating " + fi.ToString().Substring(0, fi.ToString().Length - 4) + ".xls...");
                     file.WriteLine("Notices:");
                     file.WriteLine("N-GramRank1:(2*A&&B/(A||B) * 100%)");
                     file.WriteLine("N-GramRank2:(A&&B/Min(A,B) * 100%)");
-                    for (int i = 0; i < MyObj.Count; i++)
+                    for (int i = 0; i < data.Count; i++)
                     {
-                        output = -double.Parse(MyObj.GetKey(i).ToString()) + "\t" + MyObj.GetByIndex(i) + "\n";
+                        output = -double.Parse(data.GetKey(i).ToString()) + "\t" + data.GetByIndex(i) + "\n";
                         file.Write(output);
                     }
                     Console.WriteLine("finished");
