@@ -156,14 +156,14 @@ namespace NGramDocSim
                 {
                     SimList_Size = 0;
                 }
-                if (SimList_Size < 0x1000)
-                    SimList_Size = 0x1000;
+                if (SimList_Size < 4096)
+                    SimList_Size = 4096;
                 //////////////////////////////////////////////////
                 String[] File_Index = null;
                 double[,] Similarity = null;
                 double[,] Similarity2 = null;
                 DirectoryInfo dir = new DirectoryInfo("./Document");
-                FileInfo[] fil = dir.GetFiles("*.*");     //目录every文件
+                FileInfo[] fil = dir.GetFiles("*.*");     //目录下的每个文件
                 if (fil.Length <= 100)
                 {  //只有当所有文件个数不超过100的情况下，才完全生成相似度矩阵
                     Similarity = new double[fil.Length, fil.Length];    //存储相似度矩阵
@@ -366,9 +366,9 @@ namespace NGramDocSim
 
                 //ReSortAndGenerateResult
                 DirectoryInfo di = new DirectoryInfo("./");
-                var fi = di.GetFiles("*.idx");
-                var fh = di.GetFiles("*.srt");
-                foreach (FileInfo f in fi)
+                var idx_fi = di.GetFiles("*.idx");
+                var srt_fi = di.GetFiles("*.srt");
+                foreach (FileInfo f in idx_fi)
                 {
                     Console.Write("Generating " + f.ToString().Substring(0, f.ToString().Length - 4) + ".xls...");
                     String[] Index = ReadIndex(f.ToString());
@@ -384,7 +384,7 @@ namespace NGramDocSim
                     Console.WriteLine("finished");
                 }
 
-                foreach (FileInfo f in fh)
+                foreach (FileInfo f in srt_fi)
                 {
                     SortedList data = ReadRank(f.ToString());
                     String msg = null;
