@@ -39,7 +39,7 @@ namespace Dat2Xls
                     file.WriteLine("N-GramRank2:(A&&B/Min(A,B) * 100%)");
                     for (int i = 0; i < data.Count; i++)
                     {
-                        output = -double.Parse(data.GetKey(i).ToString()) + "\t" + data.GetByIndex(i) + "\n";
+                        output = (0 - double.Parse(data.GetKey(i).ToString())) + "\t" + data.GetByIndex(i) + "\n";
                         file.Write(output);
                     }
                     Console.WriteLine("finished");

@@ -150,13 +150,16 @@ namespace NGramDocSim.Tests
         [Fact]
         public void Dat2XlsConvertsWhatNGramDocSimWrote()
         {
-            AbcDocuments();
+            // The empty document's pairs rank at a similarity of 0
+            Documents("abcd", "abce", "xyzab", "");
             Run(DocSim, "2\n\n");
+            string[] sheets = { "2-GramRank1.xls", "2-GramRank2.xls", "2-GramRank_File_Index.xls" };
+            string[] written = sheets.Select(sheet => File.ReadAllText(Path.Combine(folder, sheet))).ToArray();
             foreach (string sheet in Directory.GetFiles(folder, "*.xls"))
                 File.Delete(sheet);
             Run(Dat2Xls, "\n");
 
-            AssertSheets();
+            Assert.Equal(written, sheets.Select(sheet => File.ReadAllText(Path.Combine(folder, sheet))));
         }
     }
 }
